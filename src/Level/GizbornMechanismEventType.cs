@@ -1,0 +1,9 @@
+namespace Level
+{
+    public enum GizbornMechanismEventType
+    {
+        Processing,
+        Update,
+        Fire
+    }
+}
