@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Belmera.Common.Audio;
@@ -33,11 +34,6 @@ public class MenuTests : GameTest
         return go.GetComponent<T>();
     }
 
-    private static void Restart()
-    {
-        EngineHost.Reset("Main");
-    }
-
     [Fact]
     public void AWindowOverAnotherStacksItAndEscapeClosesOnlyAfterTheOpeningAnimation()
     {
@@ -69,9 +65,6 @@ public class MenuTests : GameTest
             "_tutorialToggle", Ui<Toggle>(), "_cursorToggle", Ui<Toggle>());
     }
 
-    private static T Field<T>(Options options, string name) where T : class =>
-        (T)typeof(Options).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(options);
-
     [Fact]
     public void OptionsApplyAndSaveEachChangeSoThatItOutlivesARestart()
     {
@@ -79,22 +72,22 @@ public class MenuTests : GameTest
         options.Show();
         EngineHost.Frame();
         Assert.NotNull(EngineHost.CursorTexture);
-        Assert.True(Field<Toggle>(options, "_fullscreenToggle").isOn && Field<Toggle>(options, "_tutorialToggle").isOn);
+        Assert.True(Get<Toggle>(options, "_fullscreenToggle").isOn && Get<Toggle>(options, "_tutorialToggle").isOn);
 
         options.OnSoundChange(0.25f);
         options.OnMusicChange(0.5f);
-        Field<Toggle>(options, "_tutorialToggle").isOn = false;
+        Get<Toggle>(options, "_tutorialToggle").isOn = false;
         options.OnTutorialChange();
-        Field<Toggle>(options, "_cursorToggle").isOn = false;
+        Get<Toggle>(options, "_cursorToggle").isOn = false;
         options.OnCursorChange();
-        Field<Toggle>(options, "_fullscreenToggle").isOn = false;
+        Get<Toggle>(options, "_fullscreenToggle").isOn = false;
         options.OnFullscreenChange();
         Run(0.5f);
         Assert.Equal((0.25f, 0.5f), (AudioManager.Instance.SoundVolume, AudioManager.Instance.MusicVolume));
         Assert.Equal((1365, 768, false), (Screen.width, Screen.height, Screen.fullScreen));
         Assert.Null(EngineHost.CursorTexture);
 
-        Restart();
+        EngineHost.Reset();
         var profile = Profile;
         Assert.Equal((0.25f, 0.5f, false, true, 0f),
             (profile.SoundVolume, profile.MusicVolume, profile.Fullscreen, profile.SystemCursor, profile.GetPersistentResourceCount("tutorial")));
@@ -107,14 +100,14 @@ public class MenuTests : GameTest
         options.Show();
         Run(0.2f);
         options.OnSoundChange(0.1f);
-        Field<Toggle>(options, "_fullscreenToggle").isOn = false;
+        Get<Toggle>(options, "_fullscreenToggle").isOn = false;
         options.OnFullscreenChange();
         options.Discard();
         Run(0.5f);
         Assert.Equal(1f, AudioManager.Instance.SoundVolume);
         Assert.True(Screen.fullScreen);
         Assert.False(Panel(options).activeSelf);
-        Restart();
+        EngineHost.Reset();
         Assert.Equal((1f, true), (Profile.SoundVolume, Profile.Fullscreen));
     }
 
@@ -156,7 +149,7 @@ public class MenuTests : GameTest
 
     private static CountryHeroesLevelConfig Config(string number) =>
         Asset<CountryHeroesLevelConfig>("Level" + number, "_levelNum", number, "_levelPrefixKey", "UI_current_level",
-            "_winConditions", new System.Collections.Generic.List<Belmera.Game.Level.LevelGoal>());
+            "_winConditions", new List<Belmera.Game.Level.LevelGoal>());
 
     private (Walkthrough, Image, TextMeshProUGUI, Image[]) MakeWalkthrough(params CountryHeroesLevelConfig[] configs)
     {
@@ -167,7 +160,7 @@ public class MenuTests : GameTest
             var entry = Build("Entry", null, typeof(Toggle), typeof(WalkthroughLevel));
             Ui<TextMeshProUGUI>(entry.transform);
             var level = entry.GetComponent<WalkthroughLevel>();
-            level.Heroes = new System.Collections.Generic.List<Heroes> { Heroes.Hero2, (Heroes)i };
+            level.Heroes = new List<Heroes> { Heroes.Hero2, (Heroes)i };
             Set(level, "_levelConfig", config, "_activateAfterLevel", i == 0 ? "" : "Level1");
             entry.SetActive(true);
             return level;
@@ -176,11 +169,8 @@ public class MenuTests : GameTest
         var heads = Enumerable.Range(0, 5).Select(_ => Sprite.Create(new Texture2D(1, 1), new Rect(), Vector2.zero)).ToArray();
         var walkthrough = MakeWindow<Walkthrough>("_levelImage", Ui<Image>(), "_levelDescription", Ui<TextMeshProUGUI>(),
             "_walkthroughLevels", entries, "heroesIcons", icons, "heroesHeads", heads);
-        return (walkthrough, Field<Image>(walkthrough, "_levelImage"), Field<TextMeshProUGUI>(walkthrough, "_levelDescription"), icons);
+        return (walkthrough, Get<Image>(walkthrough, "_levelImage"), Get<TextMeshProUGUI>(walkthrough, "_levelDescription"), icons);
     }
-
-    private static T Field<T>(Walkthrough walkthrough, string name) where T : class =>
-        (T)typeof(Walkthrough).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(walkthrough);
 
     [Fact]
     public void WalkthroughSelectsTheLastUnlockedLevelWithItsScreenshotTextAndHeroes()
