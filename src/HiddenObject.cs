@@ -82,8 +82,7 @@ public class HiddenObject : MonoBehaviour
     public  void Upgrade()
     {
         currency = SceneSingleton<Belmera.Common.Profiles.ProfileManager>.Instance.GetActiveProfile<CountryHeroesPlayerProfile>().GetPersistentResourcesCount(currencyString);
-        // The handler is invoked without a null check, so something must have subscribed before
-        // any collectible is clicked.
+        // The enabled MetaResourceIndicator is subscribed and recounts, this item included.
         HiddenObjectFoundHandler(upgrade.Sprite[0], currency);
         bonusState = (int)SceneSingleton<Belmera.Common.Profiles.ProfileManager>.Instance.GetActiveProfile<CountryHeroesPlayerProfile>().GetPersistentResourceCount(upgrade.name);
         currency -= bonusState*price;

@@ -16,6 +16,12 @@ public class MetaResourceIndicator : MonoBehaviour
     void OnEnable()
     {
         text = this.GetComponent<Text>();
+        HiddenObject.HiddenObjectFoundHandler += OnHiddenObjectFound;
+        UpdateResource();
+    }
+
+    private void OnHiddenObjectFound(Sprite icon, int currency)
+    {
         UpdateResource();
     }
 
@@ -34,5 +40,6 @@ public class MetaResourceIndicator : MonoBehaviour
 
     void OnDisable()
     {
+        HiddenObject.HiddenObjectFoundHandler -= OnHiddenObjectFound;
     }
 }
