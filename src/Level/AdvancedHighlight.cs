@@ -108,9 +108,11 @@ namespace Level {
 
         protected override void StartHighlight() {
             base.StartHighlight();
+            ShowAdvancedMaterial();
         }
 
         protected override void StopHighlight() {
+            HideAdvancedMaterial();
             base.StopHighlight();
         }
     }
