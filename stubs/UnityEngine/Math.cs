@@ -36,8 +36,6 @@ namespace UnityEngine
             var distance = toTarget.magnitude;
             return distance <= maxDistanceDelta || distance == 0 ? target : current + toTarget * (maxDistanceDelta / distance);
         }
-
-        public override string ToString() => $"({x:F2}, {y:F2})";
     }
 
     public struct Vector3
@@ -65,8 +63,6 @@ namespace UnityEngine
             (float)Math.Sqrt((a.x - b.x) * (a.x - b.x) + (a.y - b.y) * (a.y - b.y) + (a.z - b.z) * (a.z - b.z));
 
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp(t, 0, 1);
-
-        public override string ToString() => $"({x:F2}, {y:F2}, {z:F2})";
     }
 
     public struct Vector4
@@ -104,8 +100,6 @@ namespace UnityEngine
         public static Color white => new Color(1, 1, 1);
 
         public static Color clear => new Color(0, 0, 0, 0);
-
-        public override string ToString() => $"RGBA({r:F3}, {g:F3}, {b:F3}, {a:F3})";
     }
 
     public struct Rect

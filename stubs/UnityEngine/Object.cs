@@ -20,8 +20,6 @@ namespace UnityEngine
 
         public int GetInstanceID() => _id;
 
-        public override string ToString() => name;
-
         public override bool Equals(object other) => other is Object o ? this == o : other is null && !this;
 
         public override int GetHashCode() => _id;
@@ -35,8 +33,6 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) => !(a == b);
 
         public static implicit operator bool(Object o) => !(o is null) && !o._destroyed;
-
-        public static T Instantiate<T>(T original) where T : Object => World.Clone(original, null, false, null);
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object => World.Clone(original, parent, false, null);
 
@@ -86,8 +82,6 @@ namespace UnityEngine
         }
 
         public Transform transform => (Transform)_components[0];
-
-        public GameObject gameObject => this;
 
         public bool activeSelf => _activeSelf;
 
@@ -418,13 +412,6 @@ namespace UnityEngine
 
         internal static T Clone<T>(T original, Transform parent, bool atPosition, Vector3? position) where T : Object
         {
-            if (!(original is GameObject) && !(original is Component))
-            {
-                var copy = (T)Activator.CreateInstance(original.GetType(), true);
-                CopyFields(original, copy, new Dictionary<Object, Object>());
-                copy.name = original.name + "(Clone)";
-                return copy;
-            }
             var source = original as GameObject ?? ((Component)(object)original).gameObject;
             var map = new Dictionary<Object, Object>();
             foreach (var g in Tree(source))
