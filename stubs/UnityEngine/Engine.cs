@@ -128,8 +128,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message) => Console.WriteLine(message);
-
         public static void LogError(object message) => Console.Error.WriteLine(message);
     }
 
@@ -197,8 +195,6 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        internal byte[] _pixels;
-
         public Texture2D(int width, int height)
         {
             this.width = width;
@@ -215,7 +211,6 @@ namespace UnityEngine
             var image = ImageResult.FromMemory(data, ColorComponents.RedGreenBlueAlpha);
             width = image.Width;
             height = image.Height;
-            _pixels = image.Data;
             return true;
         }
     }

@@ -34,11 +34,11 @@ namespace UnityEngine
 
         public static implicit operator bool(Object o) => !(o is null) && !o._destroyed;
 
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => World.Clone(original, parent, false, null);
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => World.Clone(original, parent, null);
 
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => World.Clone(original, null, true, position);
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => World.Clone(original, null, position);
 
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => World.Clone(original, parent, true, position);
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => World.Clone(original, parent, position);
 
         public static void Destroy(Object obj) => Destroy(obj, 0);
 
@@ -410,7 +410,7 @@ namespace UnityEngine
             obj._destroyed = true;
         }
 
-        internal static T Clone<T>(T original, Transform parent, bool atPosition, Vector3? position) where T : Object
+        internal static T Clone<T>(T original, Transform parent, Vector3? position) where T : Object
         {
             var source = original as GameObject ?? ((Component)(object)original).gameObject;
             var map = new Dictionary<Object, Object>();
@@ -428,7 +428,7 @@ namespace UnityEngine
             var root = (GameObject)map[source];
             root.name = source.name + "(Clone)";
             root.transform.SetParent(parent, false);
-            if (atPosition) root.transform.position = position.Value;
+            if (position.HasValue) root.transform.position = position.Value;
             foreach (var g in map.Values.OfType<GameObject>()) g._prefab = false;
             Refresh(root);
             return (T)map[original];
