@@ -85,7 +85,7 @@ public class SplashManager : MonoBehaviour
             item.Image = Sprite.Create(texture as Texture2D, new Rect(0, 0, texture.width, texture.height), Vector2.zero);
         }
 
-        StartCoroutine(ShowNextSplash());
+        _splashCoroutine = StartCoroutine(ShowNextSplash());
     }
 
     public void ClickSplash()
@@ -96,8 +96,8 @@ public class SplashManager : MonoBehaviour
         }
 
         _canSkip = false;
-        // The click stops the loading coroutine and restarts it after a 0.2 second fade; splashes
-        // already dequeued stay removed, so a click skips to the next one.
+        // The click stops the running coroutine and restarts the loading after a 0.2 second fade;
+        // splashes already dequeued stay removed, so a click skips to the next one.
         StopCoroutine(_splashCoroutine);
         StartCoroutine(ShowNextSplashClick());
     }

@@ -99,12 +99,17 @@ public class StartTests : GameTest
         Assert.Equal(100, logo.rectTransform.rect.width);
         Run(1.2f);
         Assert.True(logo.color.a < 1);
+        var loads = 0;
+        SceneManager.sceneLoaded += (scene, mode) => loads++;
         splash.ClickSplash();
         Run(0.3f);
         Assert.Equal(32, logo.sprite.texture.width);
         Assert.Equal(32, logo.rectTransform.rect.width);
-        Run(3);
+        Run(1.5f);
+        Assert.NotEqual("Main", SceneManager.GetActiveScene().name);
+        Run(1.5f);
         Assert.Equal("Main", SceneManager.GetActiveScene().name);
+        Assert.Equal(1, loads);
         Assert.Equal(0, EngineHost.Exceptions);
     }
 
