@@ -107,17 +107,20 @@ public class LevelObjectTests : GameTest
     }
 
     [Fact]
-    public void TrebuchetNeedsTwoTargetsNotCountingOneNotToShoot()
+    public void TrebuchetNeedsTwoTargetsNotCountingOneNotToShootAndShootsEachInTurn()
     {
         var trebuchet = Trebuchet().GetComponent<LevelObject>();
-        Hero("RunToTask");
-        Hero("Idle", true);
+        var heroes = new List<TrebuchetTarget> { Hero("RunToTask"), Hero("Idle", true) };
         EngineHost.Frame();
         trebuchet.CurrentStateName = "Processing";
         Assert.Equal("Idle", trebuchet.CurrentStateName);
-        Hero("Work");
+        heroes.AddRange(new[] { Hero("Idle"), Hero("Idle") });
         trebuchet.CurrentStateName = "Processing";
         Assert.Equal("Processing", trebuchet.CurrentStateName);
+        Set(trebuchet.GetComponent<GizbornMechanismTrebuchet>(), "_currentTargetIndex", 2);
+        Run(2.5f, 0.25f);
+        Cycle(trebuchet);
+        Assert.Equal((2, 0), (heroes.Count(hero => hero.IsCaught()), EngineHost.Exceptions));
     }
 
     private SpriteRenderer Worker()

@@ -123,6 +123,10 @@ namespace Level
                 var newTargets = new List<TrebuchetTarget>(targets);
                 newTargets.RemoveAt(index);
                 targets = newTargets.ToArray();
+                if (_currentTargetIndex >= targets.Length)
+                {
+                    _currentTargetIndex = 0;
+                }
             }
         }
 
