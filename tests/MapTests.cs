@@ -95,12 +95,11 @@ public class MapTests : GameTest
 
     private GameObject Collectible(Type type, string name)
     {
-        var go = Build(name, null, type);
+        var go = Build(name, null, type == typeof(HiddenObject) ? new[] { type } : new[] { typeof(LevelObject), type });
         Set(go.GetComponent(type), "resourceName", name, "metaResources", Items(name));
         if (type == typeof(HiddenObject))
             Set(go.GetComponent(type), "particles", EngineHost.Prefab("Sparks", typeof(SpriteRenderer)), "currencyString", name,
                 "upgrade", Asset<Resource>("KnightUpgrade", "_persistent", true, "_sprite", _sprites));
-        else go.AddComponent<LevelObject>();
         go.transform.position = new Vector3(1, 2);
         go.SetActive(true);
         EngineHost.Frame();

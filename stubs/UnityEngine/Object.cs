@@ -391,6 +391,12 @@ namespace UnityEngine
             if (!obj) return;
             if (obj is GameObject go)
             {
+                // The object is deactivated first: every enabled behaviour of it is disabled before any is destroyed.
+                foreach (var b in Tree(go).SelectMany(g => g._components).OfType<MonoBehaviour>().Where(b => b._onEnabled).ToArray())
+                {
+                    b._onEnabled = false;
+                    Send(b, "OnDisable");
+                }
                 foreach (var child in go.transform._children.ToArray()) DestroyNow(child.gameObject);
                 foreach (var c in go._components.ToArray()) DestroyNow(c);
                 go.transform._parent?._children.Remove(go.transform);
