@@ -30,6 +30,11 @@ public class LevelButton : LevelCheck
 
     public string LevelScene => _levelScene;
 
+    public void LoadLevel()
+    {
+        SceneSwitcher.Instance.SwitchScene(_levelScene);
+    }
+
     protected override void OnLevelUnlock(LevelUnlockEvent levelUnlockEvent = null)
     {
         // Unlock events can reach disabled buttons; those skip the update and refresh when enabled

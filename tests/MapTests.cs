@@ -9,6 +9,7 @@ using Level;
 using Map;
 using TMPro;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -42,6 +43,9 @@ public class MapTests : GameTest
         var button = LevelTwoButton("Level_1");
         Assert.True(button.Button.interactable);
         Assert.Same(_sprites[2], button.GetComponent<Image>().sprite);
+        button.LoadLevel();
+        EngineHost.Frames(5);
+        Assert.Equal("Level_2", SceneManager.GetActiveScene().name);
     }
 
     [Theory]
