@@ -1,13 +1,15 @@
 using Belmera.Game.Resources;
 using Belmera.Utils.Singleton;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Profile;
+using Belmera.Common.Localization;
 using Belmera.Common.Profiles;
 
 /// <summary>
 /// Spends the profile's persistent currency on upgrade levels at 3 each.
 /// </summary>
-public class UpgradeBonusButton : MonoBehaviour
+public class UpgradeBonusButton : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
 {
     [SerializeField] private string currencyString;
     [SerializeField] private Resource upgrade;
@@ -36,6 +38,24 @@ public class UpgradeBonusButton : MonoBehaviour
             currency -= price;
             ProfileManager.Instance.GetActiveProfile<CountryHeroesPlayerProfile>().SavePersistentResourceCount(upgrade.name, bonusState);
         }
+    }
+
+    public void OnPointerEnter(PointerEventData eventData)
+    {
+        var text = LocalizationManager.Instance.GetString(currencyString);
+        if (ProfileManager.Instance.GetActiveProfile<CountryHeroesPlayerProfile>().GetPersistentResourcesCount(currencyString) > 0)
+        {
+            HiddenObjectTooltip.Instance.Show(transform.position, text, upgrade.Sprite, bonusState);
+        }
+        else
+        {
+            HiddenObjectTooltip.Instance.Show(transform.position, text, upgrade.Sprite);
+        }
+    }
+
+    public void OnPointerExit(PointerEventData eventData)
+    {
+        HiddenObjectTooltip.Instance.Hide();
     }
 
 }

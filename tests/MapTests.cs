@@ -204,26 +204,38 @@ public class MapTests : GameTest
         return child.GetComponent<T>();
     }
 
-    [Fact]
-    public void TheTooltipShowsTheItemBonusHeadAndFrameForTheLevelThenHides()
+    private UpgradeBonusButton UpgradeButton(string currency)
     {
-        Localize("UI_current_level;Current level");
+        var button = Make<UpgradeBonusButton>("currencyString", currency, "upgrade", Asset<Resource>("KnightUpgrade", "_persistent", true, "_sprite", _sprites));
+        button.transform.position = new Vector3(1, 2);
+        EngineHost.Frame();
+        button.OnPointerEnter(null);
+        return button;
+    }
+
+    [Fact]
+    public void AnUpgradeButtonWithFoundItemsShowsTheTooltipWithItsLevelWhileThePointerIsOverIt()
+    {
+        Localize("UI_current_level;Current level", "Helmet;Knight's helmet");
+        Profile.SavePersistentResourceCount("Helmet1", 1);
+        Profile.SavePersistentResourceCount("KnightUpgrade", 2);
         var (tooltip, texts, images) = MakeTooltip();
         Assert.False(tooltip.gameObject.activeSelf);
-        tooltip.Show(new Vector3(1, 2), "Helmet", _sprites, 2);
+        var button = UpgradeButton("Helmet");
         Assert.Equal((true, new Vector3(1, 2)), (tooltip.gameObject.activeSelf, tooltip.transform.position));
-        Assert.Equal(new[] { "Helmet", "Collect the items to upgrade the bonus", "Current level 2/3" }, texts.Select(t => t.text));
+        Assert.Equal(new[] { "Knight's helmet", "Collect the items to upgrade the bonus", "Current level 2/3" }, texts.Select(t => t.text));
         Assert.Equal(new[] { _sprites[0], _sprites[1], _sprites[2], _frames[2] }, images.Select(i => i.sprite));
-        tooltip.Hide();
+        button.OnPointerExit(null);
         Assert.False(tooltip.gameObject.activeSelf);
     }
 
     [Fact]
-    public void TheTooltipWithoutALevelShowsOnlyTheHeadAndTheNoneText()
+    public void AnUpgradeButtonWithNoItemFoundShowsOnlyTheHeadAndTheNoneText()
     {
-        var (tooltip, texts, images) = MakeTooltip();
-        tooltip.Show(Vector3.zero, "Shield", _sprites);
-        Assert.Equal(new[] { "Shield", "Not found yet", "" }, texts.Select(t => t.text));
+        Localize("Shield;Knight's shield");
+        var (_, texts, images) = MakeTooltip();
+        UpgradeButton("Shield");
+        Assert.Equal(new[] { "Knight's shield", "Not found yet", "" }, texts.Select(t => t.text));
         Assert.Equal(new[] { false, false, true, false }, images.Select(i => i.gameObject.activeSelf));
         Assert.Same(_sprites[1], images[2].sprite);
     }
