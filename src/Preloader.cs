@@ -46,7 +46,7 @@ public class Preloader : ApplicationSingleton<Preloader> {
             case SceneSwitcherEventType.SceneSwitchProgressChanged:
                 // Loading progress is drawn at half scale, so 0.6 shows as 0.3 and the bar never
                 // goes back.
-                if (sceneSwitcherEvent.Progress > _progress.fillAmount) {
+                if (sceneSwitcherEvent.Progress * 0.5f > _progress.fillAmount) {
                     _progress.fillAmount = sceneSwitcherEvent.Progress * 0.5f;
                 }
                 break;

@@ -8,6 +8,7 @@ using Belmera.Utils.Singleton;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
@@ -53,20 +54,19 @@ public class SplashManager : MonoBehaviour
         var splashLines = File.ReadAllLines(Path.Combine(Path.Combine(Application.streamingAssetsPath, "Splash"), "config.csv"));
         foreach (var splashConfigLine in splashLines)
         {
-            // Lines starting with '#' are comments; an empty line throws here because it has no
-            // first character.
-            if (splashConfigLine[0] == '#')
+            // Blank lines and lines starting with '#' are skipped.
+            if (string.IsNullOrWhiteSpace(splashConfigLine) || splashConfigLine[0] == '#')
             {
                 continue;
             }
 
-            // Each line is name;duration in seconds;stretch, such as "logo.png;2.5;true";
-            // float.Parse follows the current culture.
+            // Each line is name;duration in seconds;stretch, such as "logo.png;2.5;true"; the
+            // duration always has a dot, whatever the culture.
             var split = splashConfigLine.Split(';');
             var splash = new SplashImage()
             {
                 ImageName = split[0],
-                Duration = float.Parse(split[1]),
+                Duration = float.Parse(split[1], CultureInfo.InvariantCulture),
                 Stretch = bool.Parse(split[2]),
             };
             _splashes.Enqueue(splash);
@@ -79,7 +79,7 @@ public class SplashManager : MonoBehaviour
     {
         foreach (var item in splashes)
         {
-            var localFile = new WWW("file://" + Path.Combine(Application.streamingAssetsPath, "Splash/" + item.ImageName));
+            using var localFile = new WWW("file://" + Path.Combine(Application.streamingAssetsPath, "Splash/" + item.ImageName));
             yield return localFile;
             var texture = localFile.texture;
             item.Image = Sprite.Create(texture as Texture2D, new Rect(0, 0, texture.width, texture.height), Vector2.zero);

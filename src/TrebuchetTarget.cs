@@ -27,6 +27,11 @@ public class TrebuchetTarget : MonoBehaviour
         SceneSingleton<EventManager>.Instance.AddEventListener<LevelObjectEvent>(OnLevelObjectEvent);
     }
 
+    private void OnDisable()
+    {
+        SceneSingleton<EventManager>.Instance?.RemoveEventListener<LevelObjectEvent>(OnLevelObjectEvent);
+    }
+
     private void OnLevelObjectEvent(LevelObjectEvent obj)
     {
         // Any state change into a state other than the two caught states disables the capsule
@@ -87,7 +92,7 @@ public class TrebuchetTarget : MonoBehaviour
             {
                 // Cancels every work whose task is the worker's current task or includes this
                 // worker, so no work waits for a caught hero.
-                if(work.CurrentTask == task || (work.CurrentTask != null && work.CurrentTask.Workers.Contains(worker)))
+                if((task != null && work.CurrentTask == task) || (work.CurrentTask != null && work.CurrentTask.Workers.Contains(worker)))
                     SceneSingleton<Belmera.Game.TaskManagement.TaskManager>.Instance.CancelTask(work.CurrentTask);
                 
             }

@@ -197,6 +197,9 @@ public class LevelObjectTests : GameTest
         icon.enabled = false;
         hero.SendMessage("OnTriggerEnter2D", point);
         Assert.Equal((false, true, flashlight, 10f), (body.enabled, icon.enabled, icon.sprite, agent.Speed));
+        hero.SendMessage("OnTriggerEnter2D", zone);
+        hero.SendMessage("OnTriggerExit2D", zone);
+        Assert.False(body.enabled);
         hero.SendMessage("OnTriggerEnter2D", point);
         Assert.Equal((true, false, null, 2f), (body.enabled, icon.enabled, icon.sprite, agent.Speed));
     }

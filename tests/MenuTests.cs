@@ -200,6 +200,9 @@ public class MenuTests : GameTest
         Profile.SetLevelResult("Level1", new LevelResult { Complete = true });
         walkthrough.ShowFromLevel();
         Assert.Equal("Second level", text.text);
+        var screenshot = image.sprite;
+        walkthrough.ShowFromLevel();
+        Assert.Same(screenshot, image.sprite);
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using Belmera.Common;
 using Belmera.Common.Profiles;
@@ -114,10 +115,17 @@ public class StartTests : GameTest
     }
 
     [Fact]
-    public void SplashWithoutTheCheatsFileLeavesCheatsOff()
+    public void SplashWithoutTheCheatsFileLeavesCheatsOffAndReadsDotsInACommaCulturePastBlankLines()
     {
+        var comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+        (comma.NumberFormat.NumberDecimalSeparator, comma.NumberFormat.NumberGroupSeparator) = (",", ".");
+        CultureInfo.CurrentCulture = comma;
+        File.AppendAllText(Path.Combine(Application.streamingAssetsPath, "Splash", "config.csv"), "\nlogo.png;1.5;true\n");
         Splash();
         Assert.False(Cheats.Enabled);
+        Run(7);
+        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+        Assert.Equal("Main", SceneManager.GetActiveScene().name);
     }
 
     [Fact]

@@ -40,6 +40,10 @@ namespace Level
             _currentStateTime = 0;
             _state = GizbornMechanismState.Idle;
             _gizborn = GetComponent<LevelObject>();
+        }
+
+        private void OnEnable()
+        {
             SceneSingleton<EventManager>.Instance.AddEventListener<LevelObjectEvent>(OnLevelObjectEvent);
         }
 
@@ -54,15 +58,15 @@ namespace Level
             
             //проверка внутреннего или внешнего задания целей
             LevelObject[] targets = _targets;
-            // Random.Range with ints excludes the upper bound, so the last tagged target is never
-            // the starting pick; with one target the start is always 0.
+            // Random.Range with ints excludes the upper bound, so any tagged target can be the
+            // starting pick.
             if (targets.Length == 0)
             {
                 targets = GameObject.FindGameObjectsWithTag(_targetTag)
                     .Select(go => go.GetComponent<LevelObject>())
                     .Where(lo => lo != null)
                     .ToArray();
-                _currentTargetIndex = Random.Range(0, targets.Length - 1);
+                _currentTargetIndex = Random.Range(0, targets.Length);
             }
 
             // Entering Processing only starts the charge if some target is in an acceptable state;

@@ -48,10 +48,14 @@ namespace Level
             _currentTargetIndex = 0;
             _currentStateTime = 0;
             _state = GizbornMechanismState.Idle;
-            _gizborn = GetComponent<LevelObject>();
-            Belmera.Utils.Singleton.SceneSingleton<Belmera.Common.Events.EventManager>.Instance.AddEventListener<LevelObjectEvent>(OnLevelObjectEvent);
             // An empty array forces the first event to search the scene for targets.
             targets = new TrebuchetTarget[0];
+        }
+
+        private void OnEnable()
+        {
+            _gizborn = GetComponent<LevelObject>();
+            Belmera.Utils.Singleton.SceneSingleton<Belmera.Common.Events.EventManager>.Instance.AddEventListener<LevelObjectEvent>(OnLevelObjectEvent);
         }
 
         private void OnDisable()

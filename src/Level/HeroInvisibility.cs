@@ -48,7 +48,7 @@ namespace Level
                 isInvisible = !isInvisible;
                 SwitchSpeed(isInvisible);
                 ShowIcon();
-                SetRenderersState(!isInvisible);
+                SetRenderersState(!isInvisible && !_continuousInvisibility);
             }
         }
 
@@ -57,7 +57,7 @@ namespace Level
             if (_continuousInvisibility && other.CompareTag("Invisibility"))
             {
                 _continuousInvisibility = false;
-                SetRenderersState(true);
+                SetRenderersState(!isInvisible);
             }
         }
 

@@ -32,7 +32,7 @@ namespace Level
             var pos = rectTransform.position;
 
             // Adds the pointer delta to the world position each frame.
-            pos += new Vector3(diff.x, diff.y, transform.position.z);
+            pos += new Vector3(diff.x, diff.y, 0);
             rectTransform.position = pos;
         
             _lastMousePosition = currentMousePosition;

@@ -25,13 +25,14 @@ namespace Main
 
         private Toggle _toggle;
 
+        private Sprite _screenshot;
+
         public CountryHeroesLevelConfig LevelConfig => _levelConfig;
 
         /// <summary>
-        /// Reads the file and builds a new texture on every access, so callers should read it once
-        /// per display.
+        /// Reads the file and builds the texture on the first access; later displays reuse it.
         /// </summary>
-        public Sprite Screenshot => GetSprite();
+        public Sprite Screenshot => _screenshot != null ? _screenshot : _screenshot = GetSprite();
 
         public string Description
         {

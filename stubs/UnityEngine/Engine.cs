@@ -225,9 +225,9 @@ namespace UnityEngine
     }
 
     /// <summary>Loads a local file (file:// URL) at once.</summary>
-    public class WWW : CustomYieldInstruction
+    public class WWW : CustomYieldInstruction, IDisposable
     {
-        private readonly byte[] _bytes;
+        private byte[] _bytes;
 
         public WWW(string url) => _bytes = File.ReadAllBytes(url.StartsWith("file://") ? url.Substring(7) : url);
 
@@ -244,6 +244,8 @@ namespace UnityEngine
         }
 
         public void LoadImageIntoTexture(Texture2D texture) => texture.LoadImage(_bytes);
+
+        public void Dispose() => _bytes = null;
     }
 
     public class Collider2D : Behaviour
