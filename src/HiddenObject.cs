@@ -42,8 +42,8 @@ public class HiddenObject : MonoBehaviour
 
     private void Start()
     {
-        var castVar = SceneSingleton<Belmera.Game.Level.Level>.Instance.LevelConfig as CountryHeroesLevelConfig;
-        levelNum = int.Parse(castVar.LevelNum);
+        var levelConfig = SceneSingleton<Belmera.Game.Level.Level>.Instance.LevelConfig as CountryHeroesLevelConfig;
+        levelNum = int.Parse(levelConfig.LevelNum);
         if (resourceName == "Shield")
         {
             // Shield resources are numbered 45 above the level number, so level 3 looks for

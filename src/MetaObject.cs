@@ -40,8 +40,8 @@ public class MetaObject : MonoBehaviour
 
     void Start()
     {
-        var castVar = SceneSingleton<Belmera.Game.Level.Level>.Instance.LevelConfig as Level.CountryHeroesLevelConfig;
-        levelNum = int.Parse(castVar.LevelNum);
+        var levelConfig = SceneSingleton<Belmera.Game.Level.Level>.Instance.LevelConfig as Level.CountryHeroesLevelConfig;
+        levelNum = int.Parse(levelConfig.LevelNum);
         int resourceLevel = 0;
         foreach (Resource resource in metaResources)
         {

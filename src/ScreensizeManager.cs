@@ -73,7 +73,7 @@ public class ScreensizeManager : ApplicationSingleton<ScreensizeManager>
         {
             Screen.fullScreen = true;
             Screen.fullScreenMode = FullScreenMode.FullScreenWindow;
-            FactAspectRatio = (float)Screen.currentResolution.width / ((float)Screen.currentResolution.height);
+            FactAspectRatio = (float)Screen.currentResolution.width / Screen.currentResolution.height;
             // For example a 21:9 monitor at 2560x1080 is clamped to 16:9, giving a 1920x1080 full
             // screen.
             TargetAspectRatio = Mathf.Clamp(FactAspectRatio, 4f / 3f, 16f / 9f);
@@ -86,7 +86,7 @@ public class ScreensizeManager : ApplicationSingleton<ScreensizeManager>
             // Leaves at least 200 pixels of desktop height; a 900-pixel-high screen gives a
             // 700-pixel window, and with 16:9 a width of 1244.
             windowHeight = Mathf.Min(768, Screen.currentResolution.height - 200);
-            FactAspectRatio = (float)Screen.currentResolution.width / ((float)Screen.currentResolution.height);
+            FactAspectRatio = (float)Screen.currentResolution.width / Screen.currentResolution.height;
             TargetAspectRatio = Mathf.Clamp(FactAspectRatio, 4f / 3f, 16f / 9f);
             FactAspectRatio = TargetAspectRatio;
             windowWidth = (int)(windowHeight * TargetAspectRatio);

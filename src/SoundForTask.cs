@@ -23,7 +23,7 @@ public class SoundForTask : MonoBehaviour
     {
         if(obj.EventSubtype == eventType && obj.Target.Task == task)
         {
-            SceneSingleton<AudioManager>.Instance.PlaySound((AudioComponent)null, audioData);
+            SceneSingleton<AudioManager>.Instance.PlaySound(null, audioData);
         }
     }
 

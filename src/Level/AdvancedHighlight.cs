@@ -14,7 +14,7 @@ namespace Level {
         private static readonly int Offset = Shader.PropertyToID("_Offset");
         private static readonly int Opacity = Shader.PropertyToID("_Opacity");
         private static readonly int GradientTiling = Shader.PropertyToID("_Gradient_tiling");
-        private static readonly int GradienOffset = Shader.PropertyToID("_Gradien_offset");
+        private static readonly int GradientOffset = Shader.PropertyToID("_Gradien_offset");
         private static readonly int Rotation = Shader.PropertyToID("_Rotation");
         private static readonly int Tiling = Shader.PropertyToID("_Tiling");
         /// <summary>
@@ -101,7 +101,7 @@ namespace Level {
                 spriteRenderer.material.SetVector(Offset, offset);
                 spriteRenderer.material.SetFloat(Opacity, _gradientOpacity);
                 spriteRenderer.material.SetVector(GradientTiling, _gradientTiling);
-                spriteRenderer.material.SetVector(GradienOffset, gradientOffset);
+                spriteRenderer.material.SetVector(GradientOffset, gradientOffset);
                 spriteRenderer.material.SetFloat(Rotation, _gradientRotation);
             }
         }

@@ -21,7 +21,7 @@ namespace Level
         protected override void Init()
         {
             base.Init();
-            float currentAspect = (float) Screen.width / (float) Screen.height;
+            float currentAspect = (float) Screen.width / Screen.height;
             // Wider than 3:2 zooms in to 5.4, narrower zooms out to 6.4; exactly 3:2 keeps the
             // scene's size.
             if (currentAspect > 1.5f)

@@ -13,7 +13,7 @@ namespace Level
         [SerializeField] private Sprite flashLight;
         private Sprite resource;
         [SerializeField] private SpriteRenderer resourceIcon;
-        private bool isHasResoure;
+        private bool hasResource;
         
         private Renderer[] _renderers;
         private bool _continuousInvisibility;
@@ -92,7 +92,7 @@ namespace Level
             {
                 // Remembers the carried resource icon and its visibility so they come back when
                 // invisibility ends.
-                isHasResoure = resourceIcon.enabled;
+                hasResource = resourceIcon.enabled;
                 resource = resourceIcon.sprite;
                 resourceIcon.sprite = flashLight;
                 resourceIcon.enabled = true;
@@ -100,7 +100,7 @@ namespace Level
             else
             {
                 resourceIcon.sprite = resource;
-                resourceIcon.enabled = isHasResoure;
+                resourceIcon.enabled = hasResource;
             }
         }
         

@@ -69,8 +69,8 @@ namespace Level
                 StartCoroutine(DelayedShow());
             }
 
-            var heroTimeOfArrivals = ((CountryHeroesLevelConfig)SceneSingleton<Belmera.Game.Level.Level>.Instance.LevelConfig).HeroTimeOfArrival;
-            var restrictedHeroes = ((CountryHeroesLevelConfig)SceneSingleton<Belmera.Game.Level.Level>.Instance.LevelConfig).RestrictedHeroes;
+            var heroTimeOfArrivals = levelConfig.HeroTimeOfArrival;
+            var restrictedHeroes = levelConfig.RestrictedHeroes;
             _selectedIndices = new int?[heroTimeOfArrivals.Length];
             // Indexes the prefab, active, layout, slot and skill arrays in parallel; they must all
             // be at least as long as the prefab list.
@@ -123,11 +123,11 @@ namespace Level
             base.Show();
 
             // True when the persistent tutorial resource is nonzero.
-            var bIsTutorial = !(SceneSingleton<ProfileManager>.Instance.GetActiveProfile<CountryHeroesPlayerProfile>()
+            var isTutorial = !(SceneSingleton<ProfileManager>.Instance.GetActiveProfile<CountryHeroesPlayerProfile>()
                 .GetPersistentResourceCount("tutorial") < float.Epsilon);
             // The scripted selection tutorial runs only on level 6, and not in scenes whose name
             // contains 51.
-            if (((CountryHeroesLevelConfig)SceneSingleton<Belmera.Game.Level.Level>.Instance.LevelConfig).LevelNum == "6" && bIsTutorial)
+            if (((CountryHeroesLevelConfig)SceneSingleton<Belmera.Game.Level.Level>.Instance.LevelConfig).LevelNum == "6" && isTutorial)
             {
                 if (!SceneManager.GetActiveScene().name.Contains("51"))
                 {

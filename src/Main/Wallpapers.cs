@@ -31,8 +31,8 @@ namespace Main
 
         private void Awake()
         {
-            var pathToSteamingAssets = Path.Combine(Application.streamingAssetsPath, "Wallpapers");
-            var files = Directory.GetFiles(pathToSteamingAssets, "*.*");
+            var pathToStreamingAssets = Path.Combine(Application.streamingAssetsPath, "Wallpapers");
+            var files = Directory.GetFiles(pathToStreamingAssets, "*.*");
             // Only names ending in "jpg" (any case) are kept; other files in the folder are
             // ignored.
             _wallpapersNames = files.Where(file => file.ToLower().EndsWith("jpg")).ToArray();
